@@ -167,6 +167,7 @@ namespace CdgCreator
             settingsItem.ShortcutKeys = Keys.F2;
             toolsMenu.DropDownItems.Add(settingsItem);
             toolsMenu.DropDownItems.Add(new ToolStripSeparator());
+            toolsMenu.DropDownItems.Add(new ToolStripMenuItem(LocalizationManager.Get("AutoPagination"), null, (s, e) => AutoPaginate()));
 
             // Language submenu
             mnuLanguage = new ToolStripMenuItem(LocalizationManager.Get("Language"));
@@ -608,7 +609,7 @@ namespace CdgCreator
         private void ResetProject()
         {
             DialogResult result = MessageBox.Show(
-                LocalizationManager.Get("ResetConfirm"),
+                LocalizationManager.Get("ResetProjectConfirm"),
                 LocalizationManager.Get("Confirm"),
                 MessageBoxButtons.YesNo,
                 MessageBoxIcon.Question);

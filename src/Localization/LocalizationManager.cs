@@ -214,7 +214,7 @@ namespace CdgCreator.Localization
             t["SyncCleared"] = "Synchronization cleared";
             t["CDGGenerated"] = "CDG generated: {0}";
             t["ProjectReset"] = "Audio and lyrics cleared";
-            t["ResetConfirm"] = "Do you want to clear audio and lyrics?";
+            t["ResetProjectConfirm"] = "Do you want to clear audio and lyrics?";
             
             // Dialoghi
             t["Confirm"] = "Confirm";
@@ -441,7 +441,7 @@ namespace CdgCreator.Localization
             t["SyncCleared"] = "Sincronizzazione cancellata";
             t["CDGGenerated"] = "CDG generato: {0}";
             t["ProjectReset"] = "Audio e lyrics cancellati";
-            t["ResetConfirm"] = "Vuoi cancellare audio e lyrics?";
+            t["ResetProjectConfirm"] = "Vuoi cancellare audio e lyrics?";
             
             // Dialoghi
             t["Confirm"] = "Conferma";
@@ -668,7 +668,7 @@ namespace CdgCreator.Localization
             t["SyncCleared"] = "Sincronización borrada";
             t["CDGGenerated"] = "CDG generado: {0}";
             t["ProjectReset"] = "Audio y letras borrados";
-            t["ResetConfirm"] = "¿Desea borrar audio y letras?";
+            t["ResetProjectConfirm"] = "¿Desea borrar audio y letras?";
             
             // Dialoghi
             t["Confirm"] = "Confirmar";

@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Linq;
+using CdgCreator.Engine;
+using CdgCreator.Models;
+using Xunit;
+
+namespace CdgCreator.Tests
+{
+    public class CdgEncoderTests
+    {
+        /// <summary>Plays the packets up to one of them into a 300x216 screen of palette indexes.</summary>
+        private static byte[,] ScreenAt(byte[] cdg, int lastPacket)
+        {
+            var screen = new byte[CdgSettings.CDG_HEIGHT, CdgSettings.CDG_WIDTH];
+            for (int p = 0; p <= lastPacket; p++)
+            {
+                int at = p * CdgPacket.PACKET_SIZE;
+                if ((cdg[at] & 0x3F) != CdgPacket.CDG_COMMAND) continue;
+                int instruction = cdg[at + 1] & 0x3F;
+                int[] data = cdg.Skip(at + 4).Take(16).Select(b => (int)b).ToArray();
+
+                if (instruction == CdgPacket.INST_MEMORY_PRESET)
+                {
+                    for (int y = 0; y < CdgSettings.CDG_HEIGHT; y++)
+                        for (int x = 0; x < CdgSettings.CDG_WIDTH; x++)
+                            screen[y, x] = (byte)(data[0] & 0x0F);
+                }
+                else if (instruction == CdgPacket.INST_TILE_BLOCK || instruction == CdgPacket.INST_TILE_BLOCK_XOR)
+                {
+                    int top = (data[2] & 0x1F) * 12, left = (data[3] & 0x3F) * 6;
+                    for (int y = 0; y < 12; y++)
+                        for (int x = 0; x < 6; x++)
+                        {
+                            int color = (data[4 + y] >> (5 - x) & 1) == 1 ? data[1] & 0x0F : data[0] & 0x0F;
+                            screen[top + y, left + x] = (byte)(instruction == CdgPacket.INST_TILE_BLOCK ? color : screen[top + y, left + x] ^ color);
+                        }
+                }
+            }
+            return screen;
+        }
+
+        private static int CountTextPixels(byte[,] screen, CdgSettings settings, int fromY, int toY)
+        {
+            int count = 0;
+            for (int y = fromY; y < toY; y++)
+                for (int x = 0; x < CdgSettings.CDG_WIDTH; x++)
+                    if (screen[y, x] == settings.TextColorIndex || screen[y, x] == settings.HighlightColorIndex) count++;
+            return count;
+        }
+
+        [Fact]
+        public void EncodesTimedLinesIntoPacketsOfTheSongLength()
+        {
+            var project = new CdgProject { DurationMs = 20000 };
+            project.Lyrics.Add(new LyricLine("HELLO WORLD", TimeSpan.FromSeconds(6)));
+            project.Lyrics.Add(new LyricLine("SECOND LINE", TimeSpan.FromSeconds(9)));
+            project.Lyrics.Add(new LyricLine("THIRD LINE", TimeSpan.FromSeconds(12)));
+            string path = Path.GetTempFileName();
+
+            using (var encoder = new CdgEncoder(project))
+            {
+                encoder.Encode(path);
+            }
+            byte[] cdg = File.ReadAllBytes(path);
+            File.Delete(path);
+
+            Assert.Equal(20 * 300 * CdgPacket.PACKET_SIZE, cdg.Length);
+            Assert.Equal(CdgPacket.INST_LOAD_COLORS_LOW, cdg[1]);
+            Assert.Equal(CdgPacket.INST_LOAD_COLORS_HIGH, cdg[CdgPacket.PACKET_SIZE + 1]);
+            Assert.All(Enumerable.Range(2, 16), p => Assert.Equal(CdgPacket.INST_MEMORY_PRESET, cdg[p * CdgPacket.PACKET_SIZE + 1]));
+
+            var settings = project.Settings;
+            int lineHeight = (CdgSettings.CDG_VISIBLE_HEIGHT - settings.MarginTop - settings.MarginBottom) / 4;
+            int firstY = CdgSettings.CDG_BORDER_Y + settings.MarginTop;
+            Assert.Equal(0, CountTextPixels(ScreenAt(cdg, 17), settings, firstY, firstY + lineHeight));
+            Assert.True(CountTextPixels(ScreenAt(cdg, 6 * 300), settings, firstY, firstY + lineHeight) > 50);
+        }
+    }
+}
