@@ -38,7 +38,8 @@ namespace CdgCreator.Controls
                 AllowUserToResizeRows = false,
                 RowHeadersVisible = false,
                 SelectionMode = DataGridViewSelectionMode.FullRowSelect,
-                MultiSelect = false
+                MultiSelect = false,
+                RowTemplate = { Height = 30 }
             };
             grid.Columns.Add("Time", LocalizationManager.Get("Time"));
             grid.Columns.Add("End", LocalizationManager.Get("End"));
@@ -144,11 +145,13 @@ namespace CdgCreator.Controls
             if (syncIndex >= 0 && syncIndex < grid.Rows.Count)
             {
                 grid.Rows[syncIndex].DefaultCellStyle.BackColor = Color.Empty;
+                grid.InvalidateRow(syncIndex);
             }
             syncIndex = index;
             if (index >= 0 && index < grid.Rows.Count)
             {
                 grid.Rows[index].DefaultCellStyle.BackColor = ModernTheme.AccentOrangePressed;
+                grid.InvalidateRow(index);
                 grid.FirstDisplayedScrollingRowIndex = index;
             }
         }
