@@ -68,6 +68,13 @@ namespace CdgCreator.Tests
             Assert.Equal(20 * 300 * CdgPacket.PACKET_SIZE, cdg.Length);
             Assert.Equal(CdgPacket.INST_LOAD_COLORS_LOW, cdg[1]);
             Assert.Equal(CdgPacket.INST_LOAD_COLORS_HIGH, cdg[CdgPacket.PACKET_SIZE + 1]);
+            for (int i = 0; i < 16; i++)
+            {
+                // Each colour is two 6-bit bytes: RRRRGG GGBBBB
+                int high = cdg[(i / 8) * CdgPacket.PACKET_SIZE + 4 + (i % 8) * 2], low = cdg[(i / 8) * CdgPacket.PACKET_SIZE + 5 + (i % 8) * 2];
+                var color = project.Settings.Palette[i];
+                Assert.Equal((color.R >> 4, color.G >> 4, color.B >> 4), (high >> 2, (high & 3) << 2 | low >> 4, low & 0x0F));
+            }
             Assert.All(Enumerable.Range(2, 16), p => Assert.Equal(CdgPacket.INST_MEMORY_PRESET, cdg[p * CdgPacket.PACKET_SIZE + 1]));
 
             var settings = project.Settings;

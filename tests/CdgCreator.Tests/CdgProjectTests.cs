@@ -38,6 +38,10 @@ namespace CdgCreator.Tests
             project.Settings.HighlightAdvanceMs = 0;
             project.Save(path);
             Assert.Equal(300, CdgProject.Load(path).Settings.HighlightAdvanceMs);
+
+            // Open project shows the error of a damaged file
+            File.WriteAllText(path, "<CdgProject><Lyrics>");
+            Assert.Throws<InvalidOperationException>(() => CdgProject.Load(path));
             File.Delete(path);
         }
 

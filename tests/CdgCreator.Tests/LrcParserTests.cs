@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using CdgCreator.Helpers;
 using CdgCreator.Models;
@@ -18,6 +19,13 @@ namespace CdgCreator.Tests
             Assert.Equal("The Band", result.Artist);
             Assert.Equal(new[] { "Chorus", "First line", "Chorus" }, result.Lyrics.Select(l => l.Text));
             Assert.Equal(new[] { 5000.0, 12340, 80500 }, result.Lyrics.Select(l => l.StartTime.TotalMilliseconds));
+        }
+
+        [Fact]
+        public void MissingFileNamesItsPath()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".lrc");
+            Assert.Equal(path, Assert.Throws<FileNotFoundException>(() => LrcParser.ParseFile(path)).FileName);
         }
 
         [Fact]

@@ -71,6 +71,19 @@ namespace CdgCreator.Tests
         }
 
         [Fact]
+        public void DeleteKeepsTheLineWhenNotConfirmedOrNothingIsSelected()
+        {
+            Grid.CurrentCell = Grid.Rows[1].Cells[2];
+            AnswerNextMessageBox(DialogResult.No);
+            editor.DeleteSelectedLine();
+
+            Grid.ClearSelection();
+            editor.DeleteSelectedLine();
+            Assert.Equal(3, lyrics.Count);
+            Assert.Equal(0, modified);
+        }
+
+        [Fact]
         public void SyncMarkDoesNotChangeTheSelection()
         {
             int selections = 0;
