@@ -68,7 +68,7 @@ namespace CdgCreator.Tests
             Assert.Equal((20, false, 500), (loaded.FontSize, loaded.ShowCountdown, loaded.HighlightAdvanceMs));
             Assert.Equal(settings.Palette[1].ToArgb(), loaded.Palette[1].ToArgb());
 
-            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MivinixCDGCreator", "settings.xml");
+            string file = LicenseManagerTests.FilesNamed("settings.xml").Single();
             File.WriteAllText(file, "<CdgSettings><FontSize>");
             Assert.Equal(new CdgSettings().FontSize, SettingsManager.LoadSettings().FontSize);
             File.Delete(file);

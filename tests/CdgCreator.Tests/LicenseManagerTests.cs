@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using CdgCreator.Helpers;
 using Xunit;
 
@@ -7,7 +8,9 @@ namespace CdgCreator.Tests
 {
     public class LicenseManagerTests
     {
-        private static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MivinixCDGCreator");
+        /// <summary>The program's files of that name in the fresh XDG_CONFIG_HOME of the test run.</summary>
+        internal static string[] FilesNamed(string name) =>
+            Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), name, SearchOption.AllDirectories);
 
         [Fact]
         public void WrongOrEmptyCodeKeepsTheFreeEdition()
@@ -15,7 +18,7 @@ namespace CdgCreator.Tests
             Assert.False(LicenseManager.ActivatePro("WRONG-CODE"));
             Assert.False(LicenseManager.ActivatePro("   "));
             Assert.False(LicenseManager.IsPro);
-            Assert.False(File.Exists(Path.Combine(Folder, "license.dat")));
+            Assert.Empty(FilesNamed("license.dat"));
         }
 
         [Fact]
@@ -24,7 +27,7 @@ namespace CdgCreator.Tests
             int used = LicenseManager.SavesUsed;
             LicenseManager.IncrementSaveCount();
             Assert.Equal(used + 1, LicenseManager.SavesUsed);
-            Assert.Equal((used + 1).ToString(), File.ReadAllText(Path.Combine(Folder, "save_quota.dat")));
+            Assert.Equal((used + 1).ToString(), File.ReadAllText(FilesNamed("save_quota.dat").Single()));
 
             while (LicenseManager.SavesUsed < LicenseManager.MaxFreeSaves)
             {
