@@ -400,7 +400,7 @@ namespace CdgCreator.Engine
                     // Emetti XOR per cancellare
                     foreach (var kvp in colorBuffers)
                     {
-                        packets.Add(CdgPacket.CreateTileBlockXor(row, col, 0, kvp.Key, kvp.Value));
+                        packets.Add(CdgPacket.CreateTileBlockXor(row, col, 0, kvp.Key ^ bgColor, kvp.Value));
                         currentPacketIndex++;
                     }
                 }
@@ -526,14 +526,14 @@ namespace CdgCreator.Engine
                     // Emetti pacchetti XOR per cancellare
                     foreach (var kvp in oldColorBuffers)
                     {
-                        packets.Add(CdgPacket.CreateTileBlockXor(row, col, 0, kvp.Key, kvp.Value));
+                        packets.Add(CdgPacket.CreateTileBlockXor(row, col, 0, kvp.Key ^ bgColor, kvp.Value));
                         currentPacketIndex++;
                     }
                     
                     // Emetti pacchetti XOR per scrivere (anche i nuovi li scriviamo come XOR)
                     foreach (var kvp in newColorBuffers)
                     {
-                        packets.Add(CdgPacket.CreateTileBlockXor(row, col, 0, kvp.Key, kvp.Value));
+                        packets.Add(CdgPacket.CreateTileBlockXor(row, col, 0, kvp.Key ^ bgColor, kvp.Value));
                         currentPacketIndex++;
                     }
                 }
@@ -672,7 +672,7 @@ namespace CdgCreator.Engine
                         
                         if (hasChanges)
                         {
-                            packets.Add(CdgPacket.CreateTileBlockXor(row, col, 0, settings.XorMaskColorIndex, bits));
+                            packets.Add(CdgPacket.CreateTileBlockXor(row, col, 0, settings.TextColorIndex ^ settings.HighlightColorIndex, bits));
                             currentPacketIndex++;
                         }
                     }
@@ -781,7 +781,7 @@ namespace CdgCreator.Engine
                         
                         if (hasChanges)
                         {
-                            packets.Add(CdgPacket.CreateTileBlockXor(row, col, 0, settings.XorMaskColorIndex, bits));
+                            packets.Add(CdgPacket.CreateTileBlockXor(row, col, 0, settings.TextColorIndex ^ settings.HighlightColorIndex, bits));
                             currentPacketIndex++;
                         }
                     }
@@ -853,14 +853,14 @@ namespace CdgCreator.Engine
                     // Emetti XOR per cancellare vecchi
                     foreach (var kvp in oldColorBuffers)
                     {
-                        packets.Add(CdgPacket.CreateTileBlockXor(tileY, tileX, 0, kvp.Key, kvp.Value));
+                        packets.Add(CdgPacket.CreateTileBlockXor(tileY, tileX, 0, kvp.Key ^ bgColor, kvp.Value));
                         currentPacketIndex++;
                     }
                     
                     // Emetti XOR per scrivere nuovi
                     foreach (var kvp in newColorBuffers)
                     {
-                        packets.Add(CdgPacket.CreateTileBlockXor(tileY, tileX, 0, kvp.Key, kvp.Value));
+                        packets.Add(CdgPacket.CreateTileBlockXor(tileY, tileX, 0, kvp.Key ^ bgColor, kvp.Value));
                         currentPacketIndex++;
                     }
                 }
@@ -973,7 +973,7 @@ namespace CdgCreator.Engine
                 
                 if (hasBits)
                 {
-                    packets.Add(CdgPacket.CreateTileBlockXor(tileY, tileX, 0, color, bits));
+                    packets.Add(CdgPacket.CreateTileBlockXor(tileY, tileX, 0, color ^ bgColor, bits));
                     currentPacketIndex++;
                 }
             }

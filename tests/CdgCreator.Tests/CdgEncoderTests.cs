@@ -40,13 +40,25 @@ namespace CdgCreator.Tests
             return screen;
         }
 
-        private static int CountTextPixels(byte[,] screen, CdgSettings settings, int fromY, int toY)
+        private static int CountPixels(byte[,] screen, int fromY, int toY, params int[] colors)
         {
             int count = 0;
             for (int y = fromY; y < toY; y++)
                 for (int x = 0; x < CdgSettings.CDG_WIDTH; x++)
-                    if (screen[y, x] == settings.TextColorIndex || screen[y, x] == settings.HighlightColorIndex) count++;
+                    if (colors.Contains(screen[y, x])) count++;
             return count;
+        }
+
+        private static byte[] Encode(CdgProject project)
+        {
+            string path = Path.GetTempFileName();
+            using (var encoder = new CdgEncoder(project))
+            {
+                encoder.Encode(path);
+            }
+            byte[] cdg = File.ReadAllBytes(path);
+            File.Delete(path);
+            return cdg;
         }
 
         [Fact]
@@ -56,14 +68,7 @@ namespace CdgCreator.Tests
             project.Lyrics.Add(new LyricLine("HELLO WORLD", TimeSpan.FromSeconds(6)));
             project.Lyrics.Add(new LyricLine("SECOND LINE", TimeSpan.FromSeconds(9)));
             project.Lyrics.Add(new LyricLine("THIRD LINE", TimeSpan.FromSeconds(12)));
-            string path = Path.GetTempFileName();
-
-            using (var encoder = new CdgEncoder(project))
-            {
-                encoder.Encode(path);
-            }
-            byte[] cdg = File.ReadAllBytes(path);
-            File.Delete(path);
+            byte[] cdg = Encode(project);
 
             Assert.Equal(20 * 300 * CdgPacket.PACKET_SIZE, cdg.Length);
             Assert.Equal(CdgPacket.INST_LOAD_COLORS_LOW, cdg[1]);
@@ -80,8 +85,27 @@ namespace CdgCreator.Tests
             var settings = project.Settings;
             int lineHeight = (CdgSettings.CDG_VISIBLE_HEIGHT - settings.MarginTop - settings.MarginBottom) / 4;
             int firstY = CdgSettings.CDG_BORDER_Y + settings.MarginTop;
-            Assert.Equal(0, CountTextPixels(ScreenAt(cdg, 17), settings, firstY, firstY + lineHeight));
-            Assert.True(CountTextPixels(ScreenAt(cdg, 6 * 300), settings, firstY, firstY + lineHeight) > 50);
+            Assert.Equal(0, CountPixels(ScreenAt(cdg, 17), firstY, firstY + lineHeight, settings.TextColorIndex, settings.HighlightColorIndex));
+            Assert.True(CountPixels(ScreenAt(cdg, 6 * 300), firstY, firstY + lineHeight, settings.TextColorIndex, settings.HighlightColorIndex) > 50);
+        }
+
+        [Fact]
+        public void ShowsTheChosenColoursOnAnyBackground()
+        {
+            var project = new CdgProject { DurationMs = 20000 };
+            var settings = project.Settings;
+            settings.BackgroundColorIndex = 4;
+            settings.TextColorIndex = 8;
+            settings.HighlightColorIndex = 9;
+            project.Lyrics.Add(new LyricLine("HELLO WORLD", TimeSpan.FromSeconds(6)));
+            project.Lyrics.Add(new LyricLine("SECOND LINE", TimeSpan.FromSeconds(12)));
+
+            // At 10 s the first line is mostly sung, the second drawn and not yet sung
+            byte[,] screen = ScreenAt(Encode(project), 10 * 300);
+            int lineHeight = (CdgSettings.CDG_VISIBLE_HEIGHT - settings.MarginTop - settings.MarginBottom) / 4;
+            int firstY = CdgSettings.CDG_BORDER_Y + settings.MarginTop;
+            Assert.True(CountPixels(screen, firstY, firstY + lineHeight, 9) > 50);
+            Assert.True(CountPixels(screen, firstY + lineHeight, firstY + 2 * lineHeight, 8) > 50);
         }
     }
 }
