@@ -41,9 +41,14 @@ namespace CdgCreator.Controls
                 MultiSelect = false,
                 RowTemplate = { Height = 30 }
             };
-            grid.Columns.Add("Time", LocalizationManager.Get("Time"));
-            grid.Columns.Add("End", LocalizationManager.Get("End"));
-            grid.Columns.Add("Text", LocalizationManager.Get("Text"));
+            grid.Columns.Add("Time", "");
+            grid.Columns.Add("End", "");
+            grid.Columns.Add("Text", "");
+            foreach (DataGridViewColumn column in grid.Columns)
+            {
+                // Le righe restano sempre nell'ordine del brano
+                column.SortMode = DataGridViewColumnSortMode.NotSortable;
+            }
             grid.Columns[COL_TIME].ReadOnly = true;
             grid.Columns[COL_END].ReadOnly = true;
             grid.Columns[COL_TIME].Width = 80;
@@ -56,12 +61,30 @@ namespace CdgCreator.Controls
             };
 
             ContextMenuStrip menu = new ContextMenuStrip();
-            menu.Items.Add(LocalizationManager.Get("InsertBelow"), null, (s, e) => InsertLineBelow());
-            menu.Items.Add(LocalizationManager.Get("Delete"), null, (s, e) => DeleteSelectedLine());
-            menu.Items.Add(LocalizationManager.Get("PasteLyrics"), null, (s, e) => PasteLyricsFromClipboard?.Invoke());
+            menu.Items.Add("", null, (s, e) => InsertLineBelow());
+            menu.Items.Add("", null, (s, e) => DeleteSelectedLine());
+            menu.Items.Add("", null, (s, e) => PasteLyricsFromClipboard?.Invoke());
             grid.ContextMenuStrip = menu;
 
             Controls.Add(grid);
+            UpdateLocalizedTexts();
+            LocalizationManager.LanguageChanged += UpdateLocalizedTexts;
+        }
+
+        private void UpdateLocalizedTexts()
+        {
+            grid.Columns[COL_TIME].HeaderText = LocalizationManager.Get("Time");
+            grid.Columns[COL_END].HeaderText = LocalizationManager.Get("End");
+            grid.Columns[COL_TEXT].HeaderText = LocalizationManager.Get("Text");
+            grid.ContextMenuStrip.Items[0].Text = LocalizationManager.Get("InsertBelow");
+            grid.ContextMenuStrip.Items[1].Text = LocalizationManager.Get("Delete");
+            grid.ContextMenuStrip.Items[2].Text = LocalizationManager.Get("PasteLyrics");
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) LocalizationManager.LanguageChanged -= UpdateLocalizedTexts;
+            base.Dispose(disposing);
         }
 
         private int SelectedIndex => grid.SelectedRows.Count > 0 ? grid.SelectedRows[0].Index : -1;
@@ -70,15 +93,20 @@ namespace CdgCreator.Controls
         {
             this.lyrics = lyrics;
             syncIndex = -1;
+            refreshing = true;
             grid.Rows.Clear();
-            RefreshList();
+            RefreshList(true);
         }
 
-        public void RefreshList()
+        /// <summary>
+        /// Aggiorna le righe; se la griglia viene ricostruita, segnala la riga selezionata dopo.
+        /// </summary>
+        public void RefreshList(bool rebuilt = false)
         {
             refreshing = true;
             if (grid.Rows.Count != lyrics.Count)
             {
+                rebuilt = true;
                 grid.Rows.Clear();
                 if (lyrics.Count > 0) grid.Rows.Add(lyrics.Count);
             }
@@ -90,6 +118,7 @@ namespace CdgCreator.Controls
                 cells[COL_TEXT].Value = lyrics[i].Text;
             }
             refreshing = false;
+            if (rebuilt) SelectionChanged?.Invoke(SelectedIndex);
         }
 
         public void InsertLineBelow()

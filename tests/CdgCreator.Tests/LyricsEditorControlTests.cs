@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using CdgCreator.Controls;
+using CdgCreator.Localization;
 using CdgCreator.Models;
 using Xunit;
 
 namespace CdgCreator.Tests
 {
+    [Collection("Language")]
     public class LyricsEditorControlTests : IDisposable
     {
         private readonly LyricsEditorControl editor = new LyricsEditorControl();
@@ -81,6 +83,35 @@ namespace CdgCreator.Tests
             editor.DeleteSelectedLine();
             Assert.Equal(3, lyrics.Count);
             Assert.Equal(0, modified);
+        }
+
+        [Fact]
+        public void DeletingReportsTheRowSelectedAfterwards()
+        {
+            editor.CreateControl();
+            Grid.CurrentCell = Grid.Rows[2].Cells[2];
+            var selections = new List<int>();
+            editor.SelectionChanged += selections.Add;
+            AnswerNextMessageBox(DialogResult.Yes);
+            editor.DeleteSelectedLine();
+
+            Assert.Equal(2, lyrics.Count);
+            Assert.Equal(new[] { Grid.SelectedRows[0].Index }, selections);
+        }
+
+        [Fact]
+        public void FollowsTheLanguage()
+        {
+            try
+            {
+                LocalizationManager.SetLanguage("it");
+                Assert.Equal(new[] { "Time", "End", "Text" }.Select(LocalizationManager.Get), Grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
+                Assert.Equal(LocalizationManager.Get("InsertBelow"), Grid.ContextMenuStrip.Items[0].Text);
+            }
+            finally
+            {
+                LocalizationManager.SetLanguage("en");
+            }
         }
 
         [Fact]

@@ -9,6 +9,7 @@ using Xunit;
 
 namespace CdgCreator.Tests
 {
+    [Collection("Language")]
     public class MainFormTests
     {
         [Fact]
