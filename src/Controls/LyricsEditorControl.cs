@@ -79,6 +79,7 @@ namespace CdgCreator.Controls
             grid.ContextMenuStrip.Items[0].Text = LocalizationManager.Get("InsertBelow");
             grid.ContextMenuStrip.Items[1].Text = LocalizationManager.Get("Delete");
             grid.ContextMenuStrip.Items[2].Text = LocalizationManager.Get("PasteLyrics");
+            grid.Invalidate();
         }
 
         protected override void Dispose(bool disposing)
