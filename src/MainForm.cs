@@ -593,7 +593,12 @@ namespace CdgCreator
                     return;
 
                 if (result == DialogResult.Yes)
+                {
                     SaveProject();
+                    // Salvataggio annullato o fallito: il progetto resta aperto
+                    if (project.IsDirty)
+                        return;
+                }
             }
 
             InitializeProject();
@@ -1482,6 +1487,12 @@ namespace CdgCreator
                 if (result == DialogResult.Yes)
                 {
                     SaveProject();
+                    // Salvataggio annullato o fallito: la finestra resta aperta
+                    if (project.IsDirty)
+                    {
+                        e.Cancel = true;
+                        return;
+                    }
                 }
             }
 

@@ -75,7 +75,7 @@ namespace CdgCreator.Controls
         {
             grid.Columns[COL_TIME].HeaderText = LocalizationManager.Get("Time");
             grid.Columns[COL_END].HeaderText = LocalizationManager.Get("End");
-            grid.Columns[COL_TEXT].HeaderText = LocalizationManager.Get("Text");
+            grid.Columns[COL_TEXT].HeaderText = LocalizationManager.Get("TextColumn");
             grid.ContextMenuStrip.Items[0].Text = LocalizationManager.Get("InsertBelow");
             grid.ContextMenuStrip.Items[1].Text = LocalizationManager.Get("Delete");
             grid.ContextMenuStrip.Items[2].Text = LocalizationManager.Get("PasteLyrics");

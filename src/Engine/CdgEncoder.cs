@@ -251,6 +251,7 @@ namespace CdgCreator.Engine
             // Mostra i numeri del countdown
             for (int num = seconds; num >= 1; num--)
             {
+                long numStartPacket = currentPacketIndex;
                 EmitMemoryPreset(settings.BackgroundColorIndex);
                 
                 // Crea una "riga" virtuale con il numero e renderizza col font CDG
@@ -259,7 +260,7 @@ namespace CdgCreator.Engine
                 fontRenderer.RenderLines(new List<LyricLine> { countdownLine }, -1, -1, showWatermark);
                 EmitScreenUpdate();
                 
-                EmitTimingPackets(300 - 16); // ~1 secondo meno il tempo per il rendering
+                EmitTimingPackets(numStartPacket + 300 - currentPacketIndex); // 1 secondo meno i pacchetti di preset e rendering
             }
             
             // Pulisce lo schermo dopo il countdown

@@ -129,12 +129,13 @@ namespace CdgCreator.Engine
                 DrawTextWithOutline(text, x, y, color, outlineColor);
             }
             // Modalità Sweep/Karaoke
-            else if (settings.UseSweepHighlight && highlightCharCount > 0)
+            else if (settings.UseSweepHighlight && highlightCharCount > 0 && isCurrentLine)
             {
                 string highlightedPart = text.Substring(0, highlightCharCount);
                 string normalPart = text.Substring(highlightCharCount);
 
-                int highlightWidth = MeasureString(highlightedPart);
+                // La misura tipografica tralascia gli spazi finali: la parte evidenziata è il testo intero meno il resto
+                int highlightWidth = MeasureString(text) - MeasureString(normalPart);
 
                 DrawTextWithOutline(highlightedPart, x, y, highlightColor, outlineColor);
 

@@ -141,7 +141,7 @@ namespace CdgCreator.Localization
             t["MoveDown"] = "Move Down";
             t["Time"] = "Time";
             t["End"] = "End";
-            t["Text"] = "Text";
+            t["TextColumn"] = "Text";
             t["EditLine"] = "Edit Line";
             t["StartTime"] = "Start";
             t["EndTime"] = "End";
@@ -368,7 +368,7 @@ namespace CdgCreator.Localization
             t["MoveDown"] = "Sposta giù";
             t["Time"] = "Tempo";
             t["End"] = "Fine";
-            t["Text"] = "Testo";
+            t["TextColumn"] = "Testo";
             t["EditLine"] = "Modifica Riga";
             t["StartTime"] = "Inizio";
             t["EndTime"] = "Fine";
@@ -595,7 +595,7 @@ namespace CdgCreator.Localization
             t["MoveDown"] = "Mover Abajo";
             t["Time"] = "Tiempo";
             t["End"] = "Fin";
-            t["Text"] = "Texto";
+            t["TextColumn"] = "Texto";
             t["EditLine"] = "Editar Línea";
             t["StartTime"] = "Inicio";
             t["EndTime"] = "Fin";

@@ -29,7 +29,10 @@ namespace CdgCreator.UI
                 return;
             }
             var rect = new Rectangle(Point.Empty, e.Item.Size);
-            e.Graphics.FillRectangle(new SolidBrush(ModernTheme.BackgroundHover), rect);
+            using (var brush = new SolidBrush(ModernTheme.BackgroundHover))
+            {
+                e.Graphics.FillRectangle(brush, rect);
+            }
         }
 
         protected override void OnRenderItemText(ToolStripItemTextRenderEventArgs e)
@@ -94,7 +97,10 @@ namespace CdgCreator.UI
             var rect = new Rectangle(Point.Empty, e.Item.Size);
             // Selected buttons and checked ToolStripButtons get the same flat hover fill across
             // the item's whole area.
-            e.Graphics.FillRectangle(new SolidBrush(ModernTheme.BackgroundHover), rect);
+            using (var brush = new SolidBrush(ModernTheme.BackgroundHover))
+            {
+                e.Graphics.FillRectangle(brush, rect);
+            }
         }
     }
 }

@@ -82,6 +82,11 @@ namespace CdgCreator.Tests
             }
             Assert.All(Enumerable.Range(2, 16), p => Assert.Equal(CdgPacket.INST_MEMORY_PRESET, cdg[p * CdgPacket.PACKET_SIZE + 1]));
 
+            // Each countdown digit starts with a memory preset, one second after the last
+            int[] presets = Enumerable.Range(0, cdg.Length / CdgPacket.PACKET_SIZE)
+                .Where(p => cdg[p * CdgPacket.PACKET_SIZE + 1] == CdgPacket.INST_MEMORY_PRESET && cdg[p * CdgPacket.PACKET_SIZE + 5] == 0).ToArray();
+            Assert.Equal(new[] { 300, 300, 300 }, presets.Zip(presets.Skip(1), (a, b) => b - a).Skip(1));
+
             var settings = project.Settings;
             int lineHeight = (CdgSettings.CDG_VISIBLE_HEIGHT - settings.MarginTop - settings.MarginBottom) / 4;
             int firstY = CdgSettings.CDG_BORDER_Y + settings.MarginTop;
@@ -92,20 +97,27 @@ namespace CdgCreator.Tests
         [Fact]
         public void ShowsTheChosenColoursOnAnyBackground()
         {
-            var project = new CdgProject { DurationMs = 20000 };
+            var project = new CdgProject { DurationMs = 35000 };
             var settings = project.Settings;
             settings.BackgroundColorIndex = 4;
             settings.TextColorIndex = 8;
             settings.HighlightColorIndex = 9;
-            project.Lyrics.Add(new LyricLine("HELLO WORLD", TimeSpan.FromSeconds(6)));
-            project.Lyrics.Add(new LyricLine("SECOND LINE", TimeSpan.FromSeconds(12)));
+            foreach (string text in new[] { "HELLO WORLD", "SECOND LINE", "THIRD LINE", "FOURTH LINE", "FIFTH LINE" })
+                project.Lyrics.Add(new LyricLine(text, TimeSpan.FromSeconds(6 * project.Lyrics.Count + 6)));
+            byte[] cdg = Encode(project);
 
             // At 10 s the first line is mostly sung, the second drawn and not yet sung
-            byte[,] screen = ScreenAt(Encode(project), 10 * 300);
+            byte[,] screen = ScreenAt(cdg, 10 * 300);
             int lineHeight = (CdgSettings.CDG_VISIBLE_HEIGHT - settings.MarginTop - settings.MarginBottom) / 4;
             int firstY = CdgSettings.CDG_BORDER_Y + settings.MarginTop;
             Assert.True(CountPixels(screen, firstY, firstY + lineHeight, 9) > 50);
             Assert.True(CountPixels(screen, firstY + lineHeight, firstY + 2 * lineHeight, 8) > 50);
+
+            // At 27 s the second line is cleared to the background and the fifth fills the first place
+            screen = ScreenAt(cdg, 27 * 300);
+            Assert.Equal(CdgSettings.CDG_WIDTH * lineHeight, CountPixels(screen, firstY + lineHeight, firstY + 2 * lineHeight, 4));
+            Assert.True(CountPixels(screen, firstY, firstY + lineHeight, 8) > 50);
+            Assert.Equal(0, CountPixels(screen, firstY, firstY + lineHeight, 9));
         }
     }
 }

@@ -29,16 +29,17 @@ namespace CdgCreator.Tests
 
         private DataGridView Grid => editor.Controls.OfType<DataGridView>().Single();
 
-        private static void AnswerNextMessageBox(DialogResult answer)
+        internal static void AnswerNextMessageBox(params DialogResult[] answers)
         {
-            // The confirmation is modal: a timer on this thread answers it from inside its loop
+            // Each confirmation is modal: a timer on this thread answers them in turn from inside their loops
+            var pending = new Queue<DialogResult>(answers);
             var timer = new Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
-                Form box = Application.OpenForms.Cast<Form>().LastOrDefault();
+                Form box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
                 if (box == null) return;
-                timer.Stop();
-                box.DialogResult = answer;
+                box.DialogResult = pending.Dequeue();
+                if (pending.Count == 0) timer.Stop();
             };
             timer.Start();
         }
@@ -105,7 +106,7 @@ namespace CdgCreator.Tests
             try
             {
                 LocalizationManager.SetLanguage("it");
-                Assert.Equal(new[] { "Time", "End", "Text" }.Select(LocalizationManager.Get), Grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
+                Assert.Equal(new[] { "Time", "End", "TextColumn" }.Select(LocalizationManager.Get), Grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
                 Assert.Equal(LocalizationManager.Get("InsertBelow"), Grid.ContextMenuStrip.Items[0].Text);
             }
             finally

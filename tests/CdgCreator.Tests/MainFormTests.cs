@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -56,6 +57,28 @@ namespace CdgCreator.Tests
             finally
             {
                 LocalizationManager.SetLanguage("en");
+            }
+        }
+
+        [Fact]
+        public void KeepsTheUnsavedProjectWhenItsSaveFails()
+        {
+            FieldInfo projectField = typeof(MainForm).GetField("project", BindingFlags.NonPublic | BindingFlags.Instance);
+            using (var form = new MainForm())
+            {
+                var project = (CdgProject)projectField.GetValue(form);
+                project.FilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "song.cdgproj");
+                project.IsDirty = true;
+
+                // Yes to saving, then OK to the error
+                LyricsEditorControlTests.AnswerNextMessageBox(DialogResult.Yes, DialogResult.OK);
+                typeof(MainForm).GetMethod("NewProject", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                Assert.Same(project, projectField.GetValue(form));
+
+                var closing = new FormClosingEventArgs(CloseReason.UserClosing, false);
+                LyricsEditorControlTests.AnswerNextMessageBox(DialogResult.Yes, DialogResult.OK);
+                typeof(MainForm).GetMethod("MainForm_FormClosing", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { form, closing });
+                Assert.True(closing.Cancel);
             }
         }
 
