@@ -1023,7 +1023,7 @@ namespace CdgCreator
 
         private int GetPageStartIndex(int lineIndex)
         {
-            int maxLines = 4;
+            int maxLines = CdgSettings.LINES_PER_SCREEN;
             int pageIndex = lineIndex / maxLines;
             return pageIndex * maxLines;
         }
@@ -1031,7 +1031,7 @@ namespace CdgCreator
         private List<LyricLine> GetPageLines(int startIndex)
         {
             var result = new List<LyricLine>();
-            int maxLines = 4;
+            int maxLines = CdgSettings.LINES_PER_SCREEN;
 
             for (int i = startIndex; i < lyricsEditor.Lyrics.Count && result.Count < maxLines; i++)
             {

@@ -42,8 +42,8 @@ namespace CdgCreator.Engine
             this.settings = project.Settings;
             this.fontRenderer = new FontRenderer(settings);
             this.packets = new List<CdgPacket>();
-            this.currentScreen = new byte[216, 300];
-            this.previousScreen = new byte[216, 300];
+            this.currentScreen = new byte[CdgSettings.CDG_HEIGHT, CdgSettings.CDG_WIDTH];
+            this.previousScreen = new byte[CdgSettings.CDG_HEIGHT, CdgSettings.CDG_WIDTH];
             this.slidingWindow = new SlidingWindowManager();
         }
 
@@ -74,7 +74,7 @@ namespace CdgCreator.Engine
             }
             totalDurationMs = Math.Max(totalDurationMs, 10000); // Min 10 secondi
             
-            long totalPackets = (long)(totalDurationMs * 300.0 / 1000.0);
+            long totalPackets = (long)(totalDurationMs * CdgSettings.PACKETS_PER_SECOND / 1000.0);
 
             ReportProgress(0, 100, "Inizializzazione...");
             
@@ -100,7 +100,7 @@ namespace CdgCreator.Engine
             {
                 // Calcola quando mostrare la prima pagina
                 var firstLine = project.Lyrics[0];
-                long pageStartPacket = TimeToPacket(firstLine.StartTime) - (long)(settings.PreDisplayMs * 300.0 / 1000.0);
+                long pageStartPacket = TimeToPacket(firstLine.StartTime) - (long)(settings.PreDisplayMs * CdgSettings.PACKETS_PER_SECOND / 1000.0);
                 pageStartPacket = Math.Max(pageStartPacket, currentPacketIndex);
                 
                 // Emetti timing per arrivare alla prima pagina
@@ -116,8 +116,8 @@ namespace CdgCreator.Engine
             int totalLines = project.Lyrics.Count;
             
             // Righe attualmente presenti nelle 4 posizioni della finestra
-            LyricLine[] currentWindowLines = new LyricLine[4];
-            for (int i = 0; i < 4 && i < totalLines; i++)
+            LyricLine[] currentWindowLines = new LyricLine[SlidingWindowManager.WINDOW_SIZE];
+            for (int i = 0; i < SlidingWindowManager.WINDOW_SIZE && i < totalLines; i++)
             {
                 currentWindowLines[i] = project.Lyrics[i];
             }
@@ -129,10 +129,10 @@ namespace CdgCreator.Engine
                 ReportProgress(lineIndex * 100 / totalLines, 100, $"Elaborazione riga {lineIndex + 1}/{totalLines}");
                 
                 // Posizione della riga corrente nella finestra (0-3)
-                int currentPosInWindow = lineIndex % 4;
+                int currentPosInWindow = lineIndex % SlidingWindowManager.WINDOW_SIZE;
                 
                 // Vai al momento del highlight
-                long highlightPacket = TimeToPacket(line.StartTime) - (long)(settings.HighlightAdvanceMs * 300.0 / 1000.0);
+                long highlightPacket = TimeToPacket(line.StartTime) - (long)(settings.HighlightAdvanceMs * CdgSettings.PACKETS_PER_SECOND / 1000.0);
                 highlightPacket = Math.Max(highlightPacket, currentPacketIndex);
                 EmitTimingPackets((int)(highlightPacket - currentPacketIndex));
                 
@@ -145,7 +145,7 @@ namespace CdgCreator.Engine
                 // 1. Cancella la riga precedente (già cantata)
                 if (lineIndex >= 1)
                 {
-                    int posToClear = (currentPosInWindow - 1 + 4) % 4;
+                    int posToClear = (currentPosInWindow - 1 + SlidingWindowManager.WINDOW_SIZE) % SlidingWindowManager.WINDOW_SIZE;
                     ClearSingleLine(posToClear, currentWindowLines);
                     currentWindowLines[posToClear] = null;
                 }
@@ -153,9 +153,9 @@ namespace CdgCreator.Engine
                 // 2. Riempie la posizione liberata al passo precedente con la riga che vi verrà cantata
                 if (lineIndex >= 2)
                 {
-                    int posToUpdate = (currentPosInWindow - 2 + 4) % 4;
-                    int distance = (posToUpdate - currentPosInWindow + 4) % 4;
-                    if (distance == 0) distance = 4;
+                    int posToUpdate = (currentPosInWindow - 2 + SlidingWindowManager.WINDOW_SIZE) % SlidingWindowManager.WINDOW_SIZE;
+                    int distance = (posToUpdate - currentPosInWindow + SlidingWindowManager.WINDOW_SIZE) % SlidingWindowManager.WINDOW_SIZE;
+                    if (distance == 0) distance = SlidingWindowManager.WINDOW_SIZE;
                     int nextLineIndex = lineIndex + distance;
                     
                     if (nextLineIndex < totalLines)
@@ -184,8 +184,8 @@ namespace CdgCreator.Engine
 
         private void EmitPaletteLoad()
         {
-            var colors = new ushort[16];
-            for (int i = 0; i < 16; i++)
+            var colors = new ushort[CdgSettings.CDG_MAX_COLORS];
+            for (int i = 0; i < CdgSettings.CDG_MAX_COLORS; i++)
             {
                 colors[i] = Models.CdgSettings.ColorToCdgColor(settings.Palette[i]);
             }
@@ -209,9 +209,9 @@ namespace CdgCreator.Engine
             }
             
             // Riempie il buffer virtuale
-            for (int y = 0; y < 216; y++)
+            for (int y = 0; y < CdgSettings.CDG_HEIGHT; y++)
             {
-                for (int x = 0; x < 300; x++)
+                for (int x = 0; x < CdgSettings.CDG_WIDTH; x++)
                 {
                     currentScreen[y, x] = (byte)colorIndex;
                 }
@@ -294,7 +294,7 @@ namespace CdgCreator.Engine
             var pageLines = new List<LyricLine>();
             
             for (int i = 0, lineIndex = startIndex; 
-                 lineIndex < project.Lyrics.Count && i < 4; 
+                 lineIndex < project.Lyrics.Count && i < CdgSettings.LINES_PER_SCREEN; 
                  lineIndex++)
             {
                 var line = project.Lyrics[lineIndex];
@@ -354,34 +354,34 @@ namespace CdgCreator.Engine
             if (linePositionInWindow < 0 || linePositionInWindow > 3) return;
             
             // Calcola la regione della riga
-            int availableHeight = 192 - settings.MarginTop - settings.MarginBottom;
-            int lineHeight = availableHeight / 4;
-            int lineY = 12 + settings.MarginTop + (linePositionInWindow * lineHeight);
+            int availableHeight = CdgSettings.CDG_VISIBLE_HEIGHT - settings.MarginTop - settings.MarginBottom;
+            int lineHeight = availableHeight / CdgSettings.LINES_PER_SCREEN;
+            int lineY = CdgSettings.CDG_BORDER_Y + settings.MarginTop + (linePositionInWindow * lineHeight);
             
             // Regione da cancellare (righe di tile)
-            int startRow = lineY / 12;
-            int endRow = (lineY + lineHeight - 1) / 12;
+            int startRow = lineY / CdgSettings.CDG_TILE_HEIGHT;
+            int endRow = (lineY + lineHeight - 1) / CdgSettings.CDG_TILE_HEIGHT;
             
             int bgColor = settings.BackgroundColorIndex;
             
             // Cancella la regione della riga
-            for (int row = startRow; row <= endRow && row < 18; row++)
+            for (int row = startRow; row <= endRow && row < CdgSettings.CDG_TILES_Y; row++)
             {
-                for (int col = 0; col < 50; col++)
+                for (int col = 0; col < CdgSettings.CDG_TILES_X; col++)
                 {
-                    int startX = col * 6;
-                    int startY = row * 12;
+                    int startX = col * CdgSettings.CDG_TILE_WIDTH;
+                    int startY = row * CdgSettings.CDG_TILE_HEIGHT;
                     
                     var colorBuffers = new Dictionary<byte, byte[]>();
                     
-                    for (int y = 0; y < 12; y++)
+                    for (int y = 0; y < CdgSettings.CDG_TILE_HEIGHT; y++)
                     {
-                        for (int x = 0; x < 6; x++)
+                        for (int x = 0; x < CdgSettings.CDG_TILE_WIDTH; x++)
                         {
                             int py = startY + y;
                             int px = startX + x;
                             
-                            if (py >= 216 || px >= 300) continue;
+                            if (py >= CdgSettings.CDG_HEIGHT || px >= CdgSettings.CDG_WIDTH) continue;
                             
                             // Solo nella regione della riga
                             if (py >= lineY && py < lineY + lineHeight)
@@ -390,7 +390,7 @@ namespace CdgCreator.Engine
                                 if (oldColor != bgColor)
                                 {
                                     if (!colorBuffers.ContainsKey(oldColor))
-                                        colorBuffers[oldColor] = new byte[12];
+                                        colorBuffers[oldColor] = new byte[CdgSettings.CDG_TILE_HEIGHT];
                                     colorBuffers[oldColor][y] |= (byte)(0x20 >> x);
                                     currentScreen[py, px] = (byte)bgColor;
                                 }
@@ -413,20 +413,16 @@ namespace CdgCreator.Engine
             if (linePositionInWindow < 0 || linePositionInWindow > 3) return;
             
             // Calcola la regione della riga
-            int availableHeight = 192 - settings.MarginTop - settings.MarginBottom;
-            int lineHeight = availableHeight / 4;
-            int lineY = 12 + settings.MarginTop + (linePositionInWindow * lineHeight);
+            int availableHeight = CdgSettings.CDG_VISIBLE_HEIGHT - settings.MarginTop - settings.MarginBottom;
+            int lineHeight = availableHeight / CdgSettings.LINES_PER_SCREEN;
+            int lineY = CdgSettings.CDG_BORDER_Y + settings.MarginTop + (linePositionInWindow * lineHeight);
             
-            int startRow = lineY / 12;
-            int endRow = (lineY + lineHeight - 1) / 12;
-            
-            // Prepara il nuovo indice schermo per questa riga
-            byte[,] tempNewScreen = new byte[216, 300];
-            Array.Copy(currentScreen, tempNewScreen, currentScreen.Length);
+            int startRow = lineY / CdgSettings.CDG_TILE_HEIGHT;
+            int endRow = (lineY + lineHeight - 1) / CdgSettings.CDG_TILE_HEIGHT;
             
             // Renderizza tutte le 4 posizioni correnti
             var linesToRender = new List<LyricLine>();
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < SlidingWindowManager.WINDOW_SIZE; i++)
             {
                 if (currentWindowLines[i] != null)
                 {
@@ -448,27 +444,27 @@ namespace CdgCreator.Engine
             int highlightEndY = -1;
             if (highlightedPosition >= 0)
             {
-                highlightStartY = 12 + settings.MarginTop + (highlightedPosition * lineHeight);
+                highlightStartY = CdgSettings.CDG_BORDER_Y + settings.MarginTop + (highlightedPosition * lineHeight);
                 highlightEndY = highlightStartY + lineHeight;
             }
             
             // Aggiorna solo la regione interessata
-            for (int row = startRow; row <= endRow && row < 18; row++)
+            for (int row = startRow; row <= endRow && row < CdgSettings.CDG_TILES_Y; row++)
             {
-                for (int col = 0; col < 50; col++)
+                for (int col = 0; col < CdgSettings.CDG_TILES_X; col++)
                 {
-                    int startX = col * 6;
-                    int startY = row * 12;
+                    int startX = col * CdgSettings.CDG_TILE_WIDTH;
+                    int startY = row * CdgSettings.CDG_TILE_HEIGHT;
                     
                     // Verifica se questa tile ha effettivamente cambiamenti
                     bool hasChanges = false;
-                    for (int y = 0; y < 12 && !hasChanges; y++)
+                    for (int y = 0; y < CdgSettings.CDG_TILE_HEIGHT && !hasChanges; y++)
                     {
-                        for (int x = 0; x < 6 && !hasChanges; x++)
+                        for (int x = 0; x < CdgSettings.CDG_TILE_WIDTH && !hasChanges; x++)
                         {
                             int py = startY + y;
                             int px = startX + x;
-                            if (py < 216 && px < 300)
+                            if (py < CdgSettings.CDG_HEIGHT && px < CdgSettings.CDG_WIDTH)
                             {
                                 byte oldColor = currentScreen[py, px];
                                 byte newColor = screenIndex[py, px];
@@ -485,14 +481,14 @@ namespace CdgCreator.Engine
                     var oldColorBuffers = new Dictionary<byte, byte[]>();
                     var newColorBuffers = new Dictionary<byte, byte[]>();
                     
-                    for (int y = 0; y < 12; y++)
+                    for (int y = 0; y < CdgSettings.CDG_TILE_HEIGHT; y++)
                     {
-                        for (int x = 0; x < 6; x++)
+                        for (int x = 0; x < CdgSettings.CDG_TILE_WIDTH; x++)
                         {
                             int py = startY + y;
                             int px = startX + x;
                             
-                            if (py >= 216 || px >= 300) continue;
+                            if (py >= CdgSettings.CDG_HEIGHT || px >= CdgSettings.CDG_WIDTH) continue;
                             
                             // Salta se in zona highlight
                             if (highlightedPosition >= 0 && 
@@ -510,14 +506,14 @@ namespace CdgCreator.Engine
                                 if (oldColor != bgColor)
                                 {
                                     if (!oldColorBuffers.ContainsKey(oldColor))
-                                        oldColorBuffers[oldColor] = new byte[12];
+                                        oldColorBuffers[oldColor] = new byte[CdgSettings.CDG_TILE_HEIGHT];
                                     oldColorBuffers[oldColor][y] |= (byte)(0x20 >> x);
                                 }
                                 // XOR per pixel da scrivere (solo se non è sfondo)
                                 if (newColor != bgColor)
                                 {
                                     if (!newColorBuffers.ContainsKey(newColor))
-                                        newColorBuffers[newColor] = new byte[12];
+                                        newColorBuffers[newColor] = new byte[CdgSettings.CDG_TILE_HEIGHT];
                                     newColorBuffers[newColor][y] |= (byte)(0x20 >> x);
                                 }
                             }
@@ -543,9 +539,9 @@ namespace CdgCreator.Engine
             // Aggiorna il buffer corrente solo per le posizioni non in highlight
             if (highlightedPosition >= 0)
             {
-                for (int y = 0; y < 216; y++)
+                for (int y = 0; y < CdgSettings.CDG_HEIGHT; y++)
                 {
-                    for (int x = 0; x < 300; x++)
+                    for (int x = 0; x < CdgSettings.CDG_WIDTH; x++)
                     {
                         if (y >= highlightStartY && y < highlightEndY)
                         {
@@ -599,21 +595,21 @@ namespace CdgCreator.Engine
             var pageLines = GetPageLines(GetPageStartIndex(globalLineIndex));
             int lineInPage = globalLineIndex - GetPageStartIndex(globalLineIndex);
             
-            int availableHeight = 192 - settings.MarginTop - settings.MarginBottom;
-            int lineHeight = availableHeight / 4;
-            int lineY = 12 + settings.MarginTop + (lineInPage * lineHeight);
+            int availableHeight = CdgSettings.CDG_VISIBLE_HEIGHT - settings.MarginTop - settings.MarginBottom;
+            int lineHeight = availableHeight / CdgSettings.LINES_PER_SCREEN;
+            int lineY = CdgSettings.CDG_BORDER_Y + settings.MarginTop + (lineInPage * lineHeight);
             
             // Altezza effettiva del font
             int fontH = Math.Max(16, Math.Min(settings.FontSize + 10, 28)) + (settings.UseOutline ? settings.OutlineWidth * 2 : 0);
             
             // Converte in righe di tile
-            int startRow = lineY / 12;
-            int endRow = (lineY + fontH - 1) / 12;
+            int startRow = lineY / CdgSettings.CDG_TILE_HEIGHT;
+            int endRow = (lineY + fontH - 1) / CdgSettings.CDG_TILE_HEIGHT;
             
             // Calcola larghezza per carattere (6 pixel per tile)
-            int totalWidth = 288 - settings.MarginLeft - settings.MarginRight;
+            int totalWidth = CdgSettings.CDG_VISIBLE_WIDTH - settings.MarginLeft - settings.MarginRight;
             int charWidth = totalWidth / Math.Max(1, lyricsLength);
-            int screenStartX = 6 + settings.MarginLeft;
+            int screenStartX = CdgSettings.CDG_BORDER_X + settings.MarginLeft;
             
             int prevScreenX = screenStartX;
             
@@ -634,22 +630,22 @@ namespace CdgCreator.Engine
                 }
                 
                 // Highlight delle posizioni avanzate [prevScreenX, screenX)
-                int startTile = prevScreenX / 6;
-                int endTile = (screenX + 6 - 1) / 6;
+                int startTile = prevScreenX / CdgSettings.CDG_TILE_WIDTH;
+                int endTile = (screenX + CdgSettings.CDG_TILE_WIDTH - 1) / CdgSettings.CDG_TILE_WIDTH;
                 
-                for (int row = startRow; row <= endRow && row < 18; row++)
+                for (int row = startRow; row <= endRow && row < CdgSettings.CDG_TILES_Y; row++)
                 {
-                    for (int col = startTile; col <= endTile && col < 50; col++)
+                    for (int col = startTile; col <= endTile && col < CdgSettings.CDG_TILES_X; col++)
                     {
-                        byte[] bits = new byte[12];
+                        byte[] bits = new byte[CdgSettings.CDG_TILE_HEIGHT];
                         bool hasChanges = false;
-                        int startX = col * 6;
-                        int startY = row * 12;
+                        int startX = col * CdgSettings.CDG_TILE_WIDTH;
+                        int startY = row * CdgSettings.CDG_TILE_HEIGHT;
                         
-                        for (int y = 0; y < 12; y++)
+                        for (int y = 0; y < CdgSettings.CDG_TILE_HEIGHT; y++)
                         {
                             byte rowBits = 0;
-                            for (int x = 0; x < 6; x++)
+                            for (int x = 0; x < CdgSettings.CDG_TILE_WIDTH; x++)
                             {
                                 int px = startX + x;
                                 int py = startY + y;
@@ -657,7 +653,7 @@ namespace CdgCreator.Engine
                                 // Solo nelle posizioni "avanzate" durante questo passo [prevScreenX, screenX)
                                 if (px >= prevScreenX && px < screenX && py >= lineY && py < lineY + fontH)
                                 {
-                                    if (py < 216 && px < 300)
+                                    if (py < CdgSettings.CDG_HEIGHT && px < CdgSettings.CDG_WIDTH)
                                     {
                                         if (currentScreen[py, px] == settings.TextColorIndex)
                                         {
@@ -709,21 +705,21 @@ namespace CdgCreator.Engine
             int numPackets = Math.Min(lyricsLength, 20);
             
             // Calcola posizione riga nella finestra
-            int availableHeight = 192 - settings.MarginTop - settings.MarginBottom;
-            int lineHeight = availableHeight / 4;
-            int lineY = 12 + settings.MarginTop + (lineInWindow * lineHeight);
+            int availableHeight = CdgSettings.CDG_VISIBLE_HEIGHT - settings.MarginTop - settings.MarginBottom;
+            int lineHeight = availableHeight / CdgSettings.LINES_PER_SCREEN;
+            int lineY = CdgSettings.CDG_BORDER_Y + settings.MarginTop + (lineInWindow * lineHeight);
             
             // Altezza del font
             int fontH = Math.Max(16, Math.Min(settings.FontSize + 10, 28)) + (settings.UseOutline ? settings.OutlineWidth * 2 : 0);
             
             // Converte in righe di tile
-            int startRow = lineY / 12;
-            int endRow = (lineY + fontH - 1) / 12;
+            int startRow = lineY / CdgSettings.CDG_TILE_HEIGHT;
+            int endRow = (lineY + fontH - 1) / CdgSettings.CDG_TILE_HEIGHT;
             
             // Calcola larghezza per carattere
-            int totalWidth = 288 - settings.MarginLeft - settings.MarginRight;
+            int totalWidth = CdgSettings.CDG_VISIBLE_WIDTH - settings.MarginLeft - settings.MarginRight;
             int charWidth = totalWidth / Math.Max(1, lyricsLength);
-            int screenStartX = 6 + settings.MarginLeft;
+            int screenStartX = CdgSettings.CDG_BORDER_X + settings.MarginLeft;
             
             int prevScreenX = screenStartX;
             
@@ -744,29 +740,29 @@ namespace CdgCreator.Engine
                 }
                 
                 // Highlight per le posizioni in [prevScreenX, screenX)
-                int startTile = prevScreenX / 6;
-                int endTile = (screenX + 5) / 6;
+                int startTile = prevScreenX / CdgSettings.CDG_TILE_WIDTH;
+                int endTile = (screenX + 5) / CdgSettings.CDG_TILE_WIDTH;
                 
-                for (int row = startRow; row <= endRow && row < 18; row++)
+                for (int row = startRow; row <= endRow && row < CdgSettings.CDG_TILES_Y; row++)
                 {
-                    for (int col = startTile; col <= endTile && col < 50; col++)
+                    for (int col = startTile; col <= endTile && col < CdgSettings.CDG_TILES_X; col++)
                     {
-                        byte[] bits = new byte[12];
+                        byte[] bits = new byte[CdgSettings.CDG_TILE_HEIGHT];
                         bool hasChanges = false;
-                        int startX = col * 6;
-                        int startY = row * 12;
+                        int startX = col * CdgSettings.CDG_TILE_WIDTH;
+                        int startY = row * CdgSettings.CDG_TILE_HEIGHT;
                         
-                        for (int y = 0; y < 12; y++)
+                        for (int y = 0; y < CdgSettings.CDG_TILE_HEIGHT; y++)
                         {
                             byte rowBits = 0;
-                            for (int x = 0; x < 6; x++)
+                            for (int x = 0; x < CdgSettings.CDG_TILE_WIDTH; x++)
                             {
                                 int px = startX + x;
                                 int py = startY + y;
                                 
                                 if (px >= prevScreenX && px < screenX && py >= lineY && py < lineY + fontH)
                                 {
-                                    if (py < 216 && px < 300)
+                                    if (py < CdgSettings.CDG_HEIGHT && px < CdgSettings.CDG_WIDTH)
                                     {
                                         if (currentScreen[py, px] == settings.TextColorIndex)
                                         {
@@ -800,18 +796,18 @@ namespace CdgCreator.Engine
         {
             byte bgColor = (byte)settings.BackgroundColorIndex;
             
-            for (int tileY = 0; tileY < 18; tileY++)
+            for (int tileY = 0; tileY < CdgSettings.CDG_TILES_Y; tileY++)
             {
-                for (int tileX = 0; tileX < 50; tileX++)
+                for (int tileX = 0; tileX < CdgSettings.CDG_TILES_X; tileX++)
                 {
-                    int startX = tileX * 6;
-                    int startY = tileY * 12;
+                    int startX = tileX * CdgSettings.CDG_TILE_WIDTH;
+                    int startY = tileY * CdgSettings.CDG_TILE_HEIGHT;
                     
                     // Verifica se ci sono modifiche
                     bool hasChanges = false;
-                    for (int y = 0; y < 12 && !hasChanges; y++)
+                    for (int y = 0; y < CdgSettings.CDG_TILE_HEIGHT && !hasChanges; y++)
                     {
-                        for (int x = 0; x < 6 && !hasChanges; x++)
+                        for (int x = 0; x < CdgSettings.CDG_TILE_WIDTH && !hasChanges; x++)
                         {
                             if (oldScreen[startY + y, startX + x] != newScreen[startY + y, startX + x])
                                 hasChanges = true;
@@ -824,9 +820,9 @@ namespace CdgCreator.Engine
                     var oldColorBuffers = new Dictionary<byte, byte[]>();
                     var newColorBuffers = new Dictionary<byte, byte[]>();
                     
-                    for (int y = 0; y < 12; y++)
+                    for (int y = 0; y < CdgSettings.CDG_TILE_HEIGHT; y++)
                     {
-                        for (int x = 0; x < 6; x++)
+                        for (int x = 0; x < CdgSettings.CDG_TILE_WIDTH; x++)
                         {
                             byte oldColor = oldScreen[startY + y, startX + x];
                             byte newColor = newScreen[startY + y, startX + x];
@@ -837,14 +833,14 @@ namespace CdgCreator.Engine
                                 if (oldColor != bgColor)
                                 {
                                     if (!oldColorBuffers.ContainsKey(oldColor))
-                                        oldColorBuffers[oldColor] = new byte[12];
+                                        oldColorBuffers[oldColor] = new byte[CdgSettings.CDG_TILE_HEIGHT];
                                     oldColorBuffers[oldColor][y] |= (byte)(0x20 >> x);
                                 }
                                 // Nuovo pixel da scrivere (se non è sfondo)
                                 if (newColor != bgColor)
                                 {
                                     if (!newColorBuffers.ContainsKey(newColor))
-                                        newColorBuffers[newColor] = new byte[12];
+                                        newColorBuffers[newColor] = new byte[CdgSettings.CDG_TILE_HEIGHT];
                                     newColorBuffers[newColor][y] |= (byte)(0x20 >> x);
                                 }
                             }
@@ -881,9 +877,9 @@ namespace CdgCreator.Engine
         private void EmitScreenDelta(byte[,] newScreen)
         {
             // Per ogni tile (6x12 pixel), verifica se è cambiato
-            for (int tileY = 0; tileY < 18; tileY++)
+            for (int tileY = 0; tileY < CdgSettings.CDG_TILES_Y; tileY++)
             {
-                for (int tileX = 0; tileX < 50; tileX++)
+                for (int tileX = 0; tileX < CdgSettings.CDG_TILES_X; tileX++)
                 {
                     if (TileChanged(tileX, tileY, newScreen))
                     {
@@ -898,9 +894,9 @@ namespace CdgCreator.Engine
             byte[,] newScreen = fontRenderer.GetIndexedBuffer();
             
             // Forza l'aggiornamento completo
-            for (int tileY = 0; tileY < 18; tileY++)
+            for (int tileY = 0; tileY < CdgSettings.CDG_TILES_Y; tileY++)
             {
-                for (int tileX = 0; tileX < 50; tileX++)
+                for (int tileX = 0; tileX < CdgSettings.CDG_TILES_X; tileX++)
                 {
                     EmitTile(tileX, tileY, newScreen);
                 }
@@ -911,12 +907,12 @@ namespace CdgCreator.Engine
 
         private bool TileChanged(int tileX, int tileY, byte[,] newScreen)
         {
-            int startX = tileX * 6;
-            int startY = tileY * 12;
+            int startX = tileX * CdgSettings.CDG_TILE_WIDTH;
+            int startY = tileY * CdgSettings.CDG_TILE_HEIGHT;
             
-            for (int y = 0; y < 12; y++)
+            for (int y = 0; y < CdgSettings.CDG_TILE_HEIGHT; y++)
             {
-                for (int x = 0; x < 6; x++)
+                for (int x = 0; x < CdgSettings.CDG_TILE_WIDTH; x++)
                 {
                     int px = startX + x;
                     int py = startY + y;
@@ -930,16 +926,16 @@ namespace CdgCreator.Engine
 
         private void EmitTile(int tileX, int tileY, byte[,] screen)
         {
-            int startX = tileX * 6;
-            int startY = tileY * 12;
+            int startX = tileX * CdgSettings.CDG_TILE_WIDTH;
+            int startY = tileY * CdgSettings.CDG_TILE_HEIGHT;
             byte bgColor = (byte)settings.BackgroundColorIndex;
             
             var usedColors = new HashSet<byte>();
             
             // Raccogli colori usati (solo colori per le lettere, non il background)
-            for (int y = 0; y < 12; y++)
+            for (int y = 0; y < CdgSettings.CDG_TILE_HEIGHT; y++)
             {
-                for (int x = 0; x < 6; x++)
+                for (int x = 0; x < CdgSettings.CDG_TILE_WIDTH; x++)
                 {
                     byte color = screen[startY + y, startX + x];
                     // Emetti tutti i colori usati diversi dal background
@@ -955,13 +951,13 @@ namespace CdgCreator.Engine
             // Per ogni colore, crea una maschera XOR
             foreach (byte color in usedColors)
             {
-                byte[] bits = new byte[12];
+                byte[] bits = new byte[CdgSettings.CDG_TILE_HEIGHT];
                 bool hasBits = false;
                 
-                for (int y = 0; y < 12; y++)
+                for (int y = 0; y < CdgSettings.CDG_TILE_HEIGHT; y++)
                 {
                     byte row = 0;
-                    for (int x = 0; x < 6; x++)
+                    for (int x = 0; x < CdgSettings.CDG_TILE_WIDTH; x++)
                     {
                         if (screen[startY + y, startX + x] == color)
                         {
@@ -1010,7 +1006,7 @@ namespace CdgCreator.Engine
 
         private long TimeToPacket(TimeSpan time)
         {
-            return (long)(time.TotalMilliseconds * 300.0 / 1000.0);
+            return (long)(time.TotalMilliseconds * CdgSettings.PACKETS_PER_SECOND / 1000.0);
         }
 
         private void WriteToFile(string outputPath)

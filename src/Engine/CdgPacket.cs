@@ -83,13 +83,13 @@ namespace CdgCreator.Engine
             packet.Data[0] = (byte)(color0 & 0x0F);
             packet.Data[1] = (byte)(color1 & 0x0F);
             packet.Data[2] = (byte)(row & 0x1F);
-            packet.Data[3] = (byte)(column & 0x3F);
+            packet.Data[3] = (byte)(column & MASK_6BIT);
 
             if (tileData != null && tileData.Length >= 12)
             {
                 for (int i = 0; i < 12; i++)
                 {
-                    packet.Data[4 + i] = (byte)(tileData[i] & 0x3F);
+                    packet.Data[4 + i] = (byte)(tileData[i] & MASK_6BIT);
                 }
             }
 
@@ -175,8 +175,8 @@ namespace CdgCreator.Engine
             {
                 int colorIndex = startIndex + i;
                 ushort color = colorIndex < colors.Length ? colors[colorIndex] : (ushort)0;
-                data[i * 2] = (byte)((color >> 8) & 0x3F);
-                data[i * 2 + 1] = (byte)(color & 0x3F);
+                data[i * 2] = (byte)((color >> 8) & MASK_6BIT);
+                data[i * 2 + 1] = (byte)(color & MASK_6BIT);
             }
         }
     }
